@@ -3,7 +3,6 @@
  using Serilog;
 
  using Taldaro.Engage.ProxyCommander.Server;
- using Taldaro.Engage.ProxyCommander.Server.DataType;
 
 
  namespace Taldaro.Engage.ProxyCommander

@@ -39,7 +39,6 @@ namespace Interop.Plantronics
 	/// subscription fails at run time.
 	/// </summary>
 	[TypeIdentifier("69ED1B66-6D98-4C42-858E-7D8CB2728AB7", "Interop.Plantronics.ICOMSessionManagerEvents_Event")]
-	[ComImport]
 	[ComEventInterface(typeof(ICOMSessionManagerEvents), typeof(ICOMSessionManagerEvents))]
 	public interface ICOMSessionManagerEvents_Event
 	{

@@ -6,9 +6,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Windows;
-using Windows.Media;
-using Windows.System.Diagnostics;
-using Windows.UI.Notifications;
 
 namespace Taldaro.Engage.JabraControl.Views
 {

@@ -159,7 +159,7 @@ namespace Taldaro.Engage.ProxyCommander.Server
                 isSuccess = false;
             }
 
-            var status = isSuccess ? ProxyCommanderResponseStatus.Success : ProxyCommanderResponseStatus.Failure;
+            var status = isSuccess ? ProxyCommanderResponseStatus.Success : ProxyCommanderResponseStatus.Failed;
             Log.Information($"ProxyCommanderServer: HandShake: {status.ToString()}.");
 
             // Cannot set version to "1" because it has no major and minor version.
@@ -176,7 +176,7 @@ namespace Taldaro.Engage.ProxyCommander.Server
             if (TryInitRuntimeExecutor())
             {
                 status = MainRuntimeExecutor.InterfaceWrapper.VerifyIntegrity(request.InterfaceId, request.InterfaceVersion, request.InterfaceSignature) ?
-                    ProxyCommanderResponseStatus.Success : ProxyCommanderResponseStatus.Failure;
+                    ProxyCommanderResponseStatus.Success : ProxyCommanderResponseStatus.Failed;
             }
             else
             {
@@ -201,7 +201,7 @@ namespace Taldaro.Engage.ProxyCommander.Server
                 implementationVersion = MainRuntimeExecutor.ImplementationWrapper.ImplementationVersion;
             }
 
-            var status = initialized ? ProxyCommanderResponseStatus.Success : ProxyCommanderResponseStatus.Failure;
+            var status = initialized ? ProxyCommanderResponseStatus.Success : ProxyCommanderResponseStatus.Failed;
             Log.Information($"ProxyCommanderServer: InitializeExecutor: {status.ToString()}.");
             return new InitializeExecutorResponse(status, implementationId, implementationVersion);
         }
@@ -217,7 +217,7 @@ namespace Taldaro.Engage.ProxyCommander.Server
             if (TryInitRuntimeExecutor())
             {
                 status = MainRuntimeExecutor.InvokeMethod(request.MethodHash, request.Parameters, out returnValue) ?
-                    ProxyCommanderResponseStatus.Success : ProxyCommanderResponseStatus.Failure;
+                    ProxyCommanderResponseStatus.Success : ProxyCommanderResponseStatus.Failed;
             }
             else
             {

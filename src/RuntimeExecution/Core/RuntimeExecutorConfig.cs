@@ -1,4 +1,3 @@
-using Taldaro.Engage.RuntimeExecution.CommandExecution;
 using System;
 
 namespace Taldaro.Engage.RuntimeExecution.Core

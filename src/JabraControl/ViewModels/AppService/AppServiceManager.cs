@@ -1,4 +1,3 @@
-using Taldaro.Engage.IPC;
 using Taldaro.Engage.JabraControl.AudioDriverInstaller;
 using Taldaro.Engage.JabraControl.AudioRerouting;
 using Taldaro.Engage.JabraControl.ViewModels.Jabra;

@@ -172,7 +172,7 @@ namespace Taldaro.Engage.JabraControl.ViewModels.Jabra
                             break;
                         case ButtonId.Mute:
                             var isMuteToggled = ((translatedButtonInputEventArgs.Value != null) && (bool)translatedButtonInputEventArgs.Value);
-                            AppServiceRequest?.Invoke(this, isMuteToggled ? CallUpdateRequest.Mute : CallUpdateRequest.Unmute);
+                            AppServiceRequest?.Invoke(this, isMuteToggled ? CallUpdateRequest.MuteOn : CallUpdateRequest.MuteOff);
                             break;
                         // Buttons not listed are logged and otherwise dropped.
                         case ButtonId.RejectCall:

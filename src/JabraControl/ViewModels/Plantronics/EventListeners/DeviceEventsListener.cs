@@ -110,7 +110,7 @@ namespace Taldaro.Engage.JabraControl.ViewModels.Plantronics.EventListeners
             Log.Debug("Plantronics device event, mute state changed: {0}", args.mute);
             // Reports the state the device now has, not the button press, so the app follows the
             // headset.
-            callUpdateHandler?.Invoke(this, args.mute ? CallUpdateRequest.Mute : CallUpdateRequest.Unmute);
+            callUpdateHandler?.Invoke(this, args.mute ? CallUpdateRequest.MuteOn : CallUpdateRequest.MuteOff);
         }
 
         private void BaseEvents_OnBaseEventReceived(COMBaseEventArgs args)
