@@ -10,6 +10,19 @@ namespace Taldaro.Engage.JabraControl.ViewModels.Plantronics.EventListeners
     {
         private ICOMCallEvents_Event callEvents = null;
 
+        public SessionEventsListener(COMSession session)
+        {
+            callEvents = (ICOMCallEvents_Event)session;
+            callEvents.onCallRequested += OnCallRequested;
+            callEvents.onCallStateChanged += OnCallStateChanged;
+        }
+
+        public void Unhook()
+        {
+            callEvents.onCallRequested -= OnCallRequested;
+            callEvents.onCallStateChanged -= OnCallStateChanged;
+        }
+
         private void OnCallRequested(COMCallRequestEventArgs callRequestedEventArgs)
         {
             Log.Debug("Received Plantronics call request from: {0}, id: {1}", callRequestedEventArgs.contact.Name, callRequestedEventArgs.contact.Id);

@@ -10,6 +10,19 @@ namespace Taldaro.Engage.JabraControl.ViewModels.Plantronics.EventListeners
     {
         private ICOMSessionManagerEvents_Event sessionManagerEvents;
 
+        public SessionManagerEventsListener(ICOMSessionManagerEvents_Event sessionManagerEvents)
+        {
+            this.sessionManagerEvents = sessionManagerEvents;
+            sessionManagerEvents.onCallStateChanged += OnCallStateChanged;
+            sessionManagerEvents.onDeviceStateChanged += OnDeviceStateChanged;
+        }
+
+        public void Unhook()
+        {
+            sessionManagerEvents.onCallStateChanged -= OnCallStateChanged;
+            sessionManagerEvents.onDeviceStateChanged -= OnDeviceStateChanged;
+        }
+
         private void OnCallStateChanged(COMCallEventArgs callEventArgs)
         {
             Log.Debug("Plantronics session manager event, call state changed: {0}", callEventArgs.CallState.ToString());
