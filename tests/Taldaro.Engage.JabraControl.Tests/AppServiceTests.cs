@@ -21,8 +21,7 @@ namespace Taldaro.Engage.JabraControl.Tests
         {
             Assert.NotNull(program.MainApp);
             Assert.True(ProxyCommanderServerManager.Instance.Main.Running);
-            Assert.False(program.Logged("Failed to initialize Jabra device service"));
-            Assert.False(program.Logged("Failed to initialize Plantronics session"));
+            Assert.DoesNotContain(program.LoggedAtStart, message => message.Contains("Failed to initialize"));
         }
 
         [Fact]
@@ -47,11 +46,12 @@ namespace Taldaro.Engage.JabraControl.Tests
         [Fact]
         public async Task UnmatchedAndMalformedMessages_GetNoResponse()
         {
+            program.TakeLogged();
             Assert.Empty(await program.Send("unknown", 1));
-            Assert.True(program.Logged("RequestReceived: Unhandled request."));
+            Assert.Contains("RequestReceived: Unhandled request.", program.TakeLogged());
 
             Assert.Empty(await program.Send("request", "RingOn"));
-            Assert.True(program.Logged("RequestReceived: Exception"));
+            Assert.Contains(program.TakeLogged(), message => message.StartsWith("RequestReceived: Exception"));
         }
     }
 }

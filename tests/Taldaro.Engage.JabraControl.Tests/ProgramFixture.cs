@@ -39,7 +39,7 @@ namespace Taldaro.Engage.JabraControl.Tests
             Package.Current.Id.FamilyName = "Taldaro.Engage_tests";
 
             AppServiceManager.Instance.InitializeConnection().GetAwaiter().GetResult();
-            LoggedWithoutMainApp = logged.ToArray();
+            LoggedWithoutMainApp = TakeLogged();
             ServerRunningWithoutMainApp = ProxyCommanderServerManager.Instance.Main.Running;
 
             AppServiceConnection.Offer(Package.Current.Id.FamilyName, AppServiceName, connection =>
@@ -48,25 +48,33 @@ namespace Taldaro.Engage.JabraControl.Tests
                 connection.RequestReceived += (sender, args) => fromProgram.Enqueue(args.Request.Message);
             });
             AppServiceManager.Instance.InitializeConnection().GetAwaiter().GetResult();
+            LoggedAtStart = TakeLogged();
         }
 
         public string[] LoggedWithoutMainApp { get; }
 
         public bool ServerRunningWithoutMainApp { get; }
 
+        public string[] LoggedAtStart { get; }
+
         public AppServiceConnection MainApp { get; private set; }
 
-        public bool Logged(string text) => logged.Any(message => message.Contains(text));
+        /// <summary>
+        /// What the program logged since the last call.
+        /// </summary>
+        public string[] TakeLogged() => Take(logged);
 
         public void Emit(LogEvent logEvent) => logged.Enqueue(logEvent.RenderMessage());
 
         /// <summary>
         /// What the program sent the main app since the last call.
         /// </summary>
-        public ValueSet[] TakeFromProgram()
+        public ValueSet[] TakeFromProgram() => Take(fromProgram);
+
+        private static T[] Take<T>(ConcurrentQueue<T> queue)
         {
-            var taken = new System.Collections.Generic.List<ValueSet>();
-            while (fromProgram.TryDequeue(out var message)) { taken.Add(message); }
+            var taken = new System.Collections.Generic.List<T>();
+            while (queue.TryDequeue(out var item)) { taken.Add(item); }
             return taken.ToArray();
         }
 
