@@ -1,8 +1,8 @@
 /* Stand-in for the native Taldaro.Engage.WinOS.dll, which works on the Windows desktop. Built as
  * libTaldaro.Engage.WinOS.so, it keeps a table of windows instead of the desktop: openEngageKeepAliveWindow opens the
- * keep-alive window of the current process, and the window functions search and change that table. Strings cross as
- * the runtime marshals them: CharSet.Unicode strings are UTF-16, a BSTR is a malloc'd block of a 4-byte byte length,
- * the UTF-16 text and a terminator, pointed at its text. */
+ * keep-alive window of the current process, openWindow plays a user opening a window, and the window functions search
+ * and change that table. Strings cross as the runtime marshals them: CharSet.Unicode strings are UTF-16, a BSTR is a
+ * malloc'd block of a 4-byte byte length, the UTF-16 text and a terminator, pointed at its text. */
 #include <stdint.h>
 #include <stdlib.h>
 #include <string.h>
@@ -196,21 +196,32 @@ int getCurrentProcessId(void)
     return (int)getpid();
 }
 
-void openEngageKeepAliveWindow(void)
+/* Adds a shown window to the table and returns its hwnd, or 0 when the table is full. Besides the keep-alive window,
+ * it plays a user opening an app window. */
+int openWindow(const wchar16 *title, int pid, int uwpAppPid, int type)
 {
     Window *w;
-    if (find(keepAliveHwnd) || windowCount == MaxWindows) return;
+    size_t n = length16(title);
+    if (windowCount == MaxWindows) return 0;
     w = &windows[windowCount++];
     memset(w, 0, sizeof *w);
-    w->hwnd = keepAliveHwnd = nextHwnd++;
-    w->pid = w->uwpAppPid = getCurrentProcessId();
-    w->uwpWindowHwnd = w->hwnd;
-    w->type = UwpAppWindow;
+    w->hwnd = w->uwpWindowHwnd = nextHwnd++;
+    w->pid = pid;
+    w->uwpAppPid = uwpAppPid;
+    w->type = type;
     w->shown = 1;
-    w->width = 1;
-    w->height = 1;
-    ascii16(w->title, 128, "Engage Keep Alive");
-    logLine("Opened keep-alive window: ", w->title);
+    if (n > 127) n = 127;
+    memcpy(w->title, title, n * sizeof(wchar16));
+    logLine("Opened window: ", w->title);
+    return w->hwnd;
+}
+
+void openEngageKeepAliveWindow(void)
+{
+    wchar16 title[32];
+    if (find(keepAliveHwnd)) return;
+    ascii16(title, 32, "Engage Keep Alive");
+    keepAliveHwnd = openWindow(title, getCurrentProcessId(), getCurrentProcessId(), UwpAppWindow);
 }
 
 void reactivateEngageKeepAliveWindow(void)

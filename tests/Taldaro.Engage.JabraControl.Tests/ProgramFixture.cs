@@ -12,9 +12,6 @@ using Windows.ApplicationModel.AppService;
 using Windows.Foundation.Collections;
 using Xunit;
 
-// The program is made of singletons that every test shares.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace Taldaro.Engage.JabraControl.Tests
 {
     [CollectionDefinition("Program")]
