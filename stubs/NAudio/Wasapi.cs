@@ -184,8 +184,9 @@ namespace NAudio.Wave
 
         public void Stop()
         {
+            if (playThread == null) { return; }
             PlaybackState = PlaybackState.Stopped;
-            playThread?.Join();
+            playThread.Join();
             playThread = null;
             PlaybackStopped?.Invoke(this, new StoppedEventArgs());
         }
