@@ -78,7 +78,7 @@ namespace Taldaro.Engage.JabraControl.AudioDriverInstaller
                     if (defaultAudioRenderEndpoint.State == DeviceState.Active)
                     {
                         Log.Information("Set default audio render endpoint back to: {0}.", defaultAudioRenderEndpoint.DeviceFriendlyName);
-                        SetDefaultAudioEndpoint(defaultAudioRenderEndpoint);
+                        deviceEnum.SetDefaultAudioEndpoint(defaultAudioRenderEndpoint);
                     }
                     else
                     {
@@ -98,7 +98,7 @@ namespace Taldaro.Engage.JabraControl.AudioDriverInstaller
                     if (defaultAudioCaptureEndpoint.State == DeviceState.Active)
                     {
                         Log.Information("Set default audio capture endpoint back to: {0}.", defaultAudioCaptureEndpoint.DeviceFriendlyName);
-                        SetDefaultAudioEndpoint(defaultAudioCaptureEndpoint);
+                        deviceEnum.SetDefaultAudioEndpoint(defaultAudioCaptureEndpoint);
                     }
                     else
                     {
@@ -123,9 +123,13 @@ namespace Taldaro.Engage.JabraControl.AudioDriverInstaller
             }
             finally
             {
-                // Clean up path
-                currentWorkingPath?.Dispose();
-                currentWorkingPath = null;
+                // Clean up path, only the one this call made: a rejected concurrent call must not
+                // delete the running operation's folder.
+                if (entered)
+                {
+                    currentWorkingPath?.Dispose();
+                    currentWorkingPath = null;
+                }
 
                 try
                 {
@@ -183,9 +187,13 @@ namespace Taldaro.Engage.JabraControl.AudioDriverInstaller
             }
             finally
             {
-                // Clean up path
-                currentWorkingPath?.Dispose();
-                currentWorkingPath = null;
+                // Clean up path, only the one this call made: a rejected concurrent call must not
+                // delete the running operation's folder.
+                if (entered)
+                {
+                    currentWorkingPath?.Dispose();
+                    currentWorkingPath = null;
+                }
 
                 try
                 {
@@ -242,8 +250,8 @@ namespace Taldaro.Engage.JabraControl.AudioDriverInstaller
         }
 
         /// <summary>
-        /// Failures are logged and not rethrown, so the restore fallbacks in Install only run when
-        /// the code around this call throws.
+        /// Failures are logged and not rethrown; Install restores through the enumerator itself so
+        /// that a failed restore reaches its fallback.
         /// </summary>
         public void SetDefaultAudioEndpoint(MMDevice audioEndpoint)
         {
