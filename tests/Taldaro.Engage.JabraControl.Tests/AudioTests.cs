@@ -88,6 +88,17 @@ namespace Taldaro.Engage.JabraControl.Tests
         }
 
         [Fact]
+        public async Task DriverInstaller_RefusesAnOverlappingRequestAndLeavesTheRunningOneAlone()
+        {
+            AddDefaultEndpoints();
+            var running = program.Send("AudioDriverInstallerRequest", true);
+            var overlapping = program.Send("AudioDriverInstallerRequest", false);
+
+            Assert.Equal(false, (await overlapping)["AudioDriverInstallerResult"]);
+            Assert.Equal(true, (await running)["AudioDriverInstallerResult"]);
+        }
+
+        [Fact]
         public async Task DriverInstaller_RefusesBadValuesAndMissingDefaults()
         {
             Assert.Equal(false, (await program.Send("AudioDriverInstallerRequest", "yes"))["AudioDriverInstallerResult"]);
