@@ -137,7 +137,7 @@ namespace Taldaro.Engage.JabraControl.Tests
         }
 
         [Fact]
-        public async Task Rerouting_SecondRequestReplacesTheFirstAndNoCableReroutesNothing()
+        public async Task Rerouting_SecondRequestReplacesTheFirstAndAMissingDeviceIsRefused()
         {
             MMDeviceEnumerator.Endpoints.Add(cable);
             var format = WaveFormat.CreateIeeeFloatWaveFormat(48000, 1);
@@ -151,9 +151,10 @@ namespace Taldaro.Engage.JabraControl.Tests
             await ProgramFixture.Until(() => Holds(cable.Played, Bytes(0.75f, 0.75f)));
             Assert.False(Holds(cable.Played, Bytes(0.25f, 0.25f)));
 
+            Assert.Equal(false, (await program.Send("AudioReroutingRequest", "Microphone (Bluetooth)"))["AudioReroutingResult"]);
             cable.State = DeviceState.Unplugged;
             var before = cable.Played.Length;
-            await Reroute(Microphone);
+            Assert.Equal(false, (await program.Send("AudioReroutingRequest", Microphone))["AudioReroutingResult"]);
             first.Feed(Bytes(0.25f, 0.25f));
             await Task.Delay(300);
             Assert.Equal(before, cable.Played.Length);

@@ -199,7 +199,9 @@ namespace Taldaro.Engage.JabraControl.AudioRerouting
             try
             {
                 // Creates new capture and playback objects; any created by the failed first
-                // attempt are replaced without being disposed.
+                // attempt are disposed first.
+                capture?.Dispose();
+                playback?.Dispose();
                 capture = new WasapiCapture(captureDevice);
                 Log.Information("Initializing audio devices: Capture Device WaveFormat: {0}.", capture.WaveFormat.ToString());
                 bufferedWaveProvider = new BufferedWaveProvider(capture.WaveFormat)

@@ -265,11 +265,11 @@ namespace Taldaro.Engage.JabraControl.ViewModels.AppService
             try
             {
                 // Handle feature rerouting request
-                AudioReroutingManager.Instance.Reroute(features);
+                bool success = await AudioReroutingManager.Instance.Reroute(features);
 
                 // Send result
                 ValueSet result = new ValueSet();
-                result.Add("AudioReroutingResult", true);
+                result.Add("AudioReroutingResult", success);
                 await args.Request.SendResponseAsync(result);
             }
             catch (Exception ex)
