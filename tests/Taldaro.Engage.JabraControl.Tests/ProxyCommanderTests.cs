@@ -8,6 +8,7 @@ using Taldaro.Engage.ProxyCommander.Messaging.MessageModel.Response;
 using Taldaro.Engage.RuntimeExecution.Core;
 using Taldaro.Engage.WinOsApi.Api.Core;
 using Taldaro.Engage.WinOsApi.DataType;
+using Windows.Foundation.Collections;
 using Xunit;
 
 namespace Taldaro.Engage.JabraControl.Tests
@@ -18,12 +19,14 @@ namespace Taldaro.Engage.JabraControl.Tests
     [Collection("Program")]
     public sealed class ProxyCommanderTests : IDisposable
     {
+        private readonly ProgramFixture program;
         private readonly ProxyCommanderClient client = new ProxyCommanderClient();
         private readonly RequestSender sender;
         private readonly List<bool> connectivity = new List<bool>();
 
         public ProxyCommanderTests(ProgramFixture program)
         {
+            this.program = program;
             sender = new RequestSender(async packet => (await program.MainApp.SendMessageAsync(packet)).Message);
             client.OnConnectivityChanged += connected => { lock (connectivity) { connectivity.Add(connected); } };
         }
@@ -48,6 +51,17 @@ namespace Taldaro.Engage.JabraControl.Tests
 
             Assert.Equal(new[] { false, true }, connectivity);
             Assert.True(await ProgramFixture.Within(client.InitializeForInvokeFunction()));
+        }
+
+        [Fact]
+        public async Task Stop_DuringAConnectivityCheck_EndsTheChecks()
+        {
+            client.Start(new RequestSender(packet => new TaskCompletionSource<ValueSet>().Task));
+            client.Stop();
+            program.TakeLogged();
+
+            await Task.Delay(5000);
+            Assert.DoesNotContain(program.TakeLogged(), line => line.Contains("Client not running"));
         }
 
         /// <summary>

@@ -456,9 +456,9 @@ namespace Taldaro.Engage.ProxyCommander.Client
                 connectivityCheckTimer.Interval = ConnectivityCheckInterval.NotConnected;
             }
 
-            // Enabling re-arms the timer even after Stop if a check was still pending when Stop
-            // ran.
-            connectivityCheckTimer.Enabled = true;
+            // Re-arms only while running, so a check still pending when Stop ran does not restart
+            // the timer.
+            connectivityCheckTimer.Enabled = Running;
         }
 
         /// <summary>
